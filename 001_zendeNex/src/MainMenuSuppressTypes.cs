@@ -1,0 +1,13 @@
+namespace zendeNex
+{
+    /// <summary>
+    /// None is 10, not 0, so the default value matches no member.
+    /// </summary>
+    public enum MainMenuSuppressTypes : short
+    {
+        None = 10,
+        About = 20,
+        Preferences = 30,
+        UploadQueue = 40,
+    }
+}

@@ -131,6 +131,31 @@ namespace zendeNex
 		{
 		}
 
+		static AppGlobal()
+		{
+			NewLine = "\r\n";
+			EmailPattern = new Regex(@"^[^@\s;,]+@[^@\s;,]+\.[^@\s;,]+$");
+			PasswordPattern = new Regex(@"^[A-Za-z0-9]{8,}$");
+			// The photos and thumbnails that zendeNexForm names: cysatia<yyyyMMddHHmmssff>.jpg and _T.bmp.
+			FileNamePattern = new Regex(@"cysatia\d{16}(\.jpg|_T\.bmp)$", RegexOptions.IgnoreCase);
+
+			AppBasePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+			ImagesFolder = Path.Combine(AppBasePath, "images");
+			Directory.CreateDirectory(ImagesFolder);
+
+			_VersionString = Assembly.GetExecutingAssembly().GetName().Version.ToString();
+			_AppToken = new appTokenType();
+			_AppToken.key = zendeNex.Properties.BuildConfig.appTokenKey;
+			_AppToken.version = new version();
+			_AppToken.version.number = _VersionString;
+			_AppToken.version.target = zendeNex.Properties.BuildConfig.target;
+
+			WhiteboardLocation = new Point(10, 42);
+			WhiteboardSize = new Size(150, 120);
+			DocLocation = new Point(40, 42);
+			DocSize = new Size(90, 120);
+		}
+
 
 		#region Static helper methods
 

@@ -29,6 +29,18 @@ namespace zendeNex
 		{
 		}
 
+		/// <summary>
+		/// The first use of ConfigManager loads config.xml.
+		/// </summary>
+		static ConfigManager()
+		{
+			_ConfigData = new NameValueCollection();
+			_ConfigDataLock = new object();
+			_thirtyDayTimeSpan = TimeSpan.FromDays(30);
+			_ConfigLoadRetryLimit = 2;
+			LoadConfigData();
+		}
+
 		////------------------------------------------------------------------
 		////	Public methods.
 		////------------------------------------------------------------------

@@ -65,22 +65,22 @@ namespace zendeNex
 		/// <summary>
 		/// a copy so that any modifications won't effect the original items
 		/// </summary>
-		public static ArrayList GetControlsInGroup(String groupName)
+		public static IGroupable[] GetControlsInGroup(String groupName)
 		{
 			AppGlobal.LogDebug("GetControlsInGroup(): '" + groupName +"'");
 
 			// A null name returns an empty list before the lookup.
-			if (groupName == null) return new ArrayList();
+			if (groupName == null) return new IGroupable[0];
 
 			ArrayList retVal;
 
 			lock(_ControlGroupsLock)
 			{
 				if (!_ControlGroups.ContainsKey(groupName))
-					return new ArrayList();
+					return new IGroupable[0];
 				
 				retVal = new ArrayList((ArrayList)_ControlGroups[groupName]);
-				return retVal;
+				return (IGroupable[])retVal.ToArray(typeof(IGroupable));
 			}
 		}
 

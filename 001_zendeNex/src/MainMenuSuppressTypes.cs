@@ -9,5 +9,12 @@ namespace zendeNex
         About = 20,
         Preferences = 30,
         UploadQueue = 40,
+        AccountInfoAndPreferences = 50,
+        AppSelect = 64,
+        ExitApp = 128,
+        All = 256,
+        Files = 512,
+        Search = 1024,
+        DisableUpload_DeleteScans = 2048,
     }
 }

@@ -166,6 +166,8 @@ namespace zendeNex {
     
     public class appTokenType {
         
+        public static appTokenType Invalid = new appTokenType();
+
         public version version;
         
         public string key;

@@ -85,6 +85,7 @@ namespace zendeNex{
 			return true;
 		}
 	
+		[StructLayout(LayoutKind.Sequential)]
 		public class ProcessInfo{
 			public IntPtr hProcess;
 			public IntPtr hThread;

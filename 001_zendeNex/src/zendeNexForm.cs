@@ -620,6 +620,7 @@ namespace zendeNex
             this.panel_SendingBody.Controls.Add(this.label_InfoText);
             this.panel_SendingBody.Controls.Add(this.label_Indicator);
             this.panel_SendingBody.Controls.Add(this.label_Sending);
+            this.panel_SendingBody.BackColor = System.Drawing.Color.White;
             this.panel_SendingBody.Location = new System.Drawing.Point(2, 2);
             this.panel_SendingBody.Size = new System.Drawing.Size(176, 172);
             // 

@@ -234,7 +234,7 @@ namespace pelvaRel
     {
         //Application start path
         static string AppBasePath = System.IO.Path.GetDirectoryName(
-            System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+            new Uri(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
         //Path to updated XML file
         static string XMLFilePath = AppBasePath + @"\devices.xml";
 

@@ -20,6 +20,10 @@ namespace zendeNex.Controls
 		}
 		public AppTextBox()
 		{
+			// Font and ForeColor are inherited from the parent on this runtime: left unset, the
+			// inner controls would ask this control, which asks them back.
+			_textBox.Font = _textLabel.Font = Control.DefaultFont;
+			_textBox.ForeColor = _textLabel.ForeColor = SystemColors.WindowText;
 			Controls.Add(_textBox);
 			Controls.Add(_textLabel);
 			_textBox.Visible = false;
@@ -34,7 +38,14 @@ namespace zendeNex.Controls
 			_textBox.KeyDown  += new KeyEventHandler(_textBox_KeyDown);
 			_textBox.KeyUp += new KeyEventHandler(_textBox_KeyUp);
 			_textBox.TextChanged += new EventHandler(_textBox_TextChanged);
+			// A tap on the label is this control's: on the device a label lets taps through.
+			_textLabel.Click += new EventHandler(_textLabel_Click);
         }
+
+		private void _textLabel_Click(object sender, EventArgs e)
+		{
+			OnClick(e);
+		}
 
 		void IDisposable.Dispose()
 		{

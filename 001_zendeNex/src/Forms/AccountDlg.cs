@@ -135,6 +135,7 @@ namespace zendeNex.Forms
 			this.panel_SendingBody.Controls.Add(this.label_InfoText);
 			this.panel_SendingBody.Controls.Add(this.label_Indicator);
 			this.panel_SendingBody.Controls.Add(this.label_Sending);
+			this.panel_SendingBody.BackColor = Color.White;
 			this.panel_SendingBody.Location = new Point(2, 2);
 			this.panel_SendingBody.Size = new Size(176, 172);
 			// 

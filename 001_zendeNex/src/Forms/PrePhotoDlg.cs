@@ -194,6 +194,7 @@ namespace zendeNex.Forms {
 			this.panel_Body.Controls.Add(this.panel_LocContinue);
 			this.panel_Body.Controls.Add(this.panel_LocStopShowing);
 			this.panel_Body.Controls.Add(this.label_PrePhotoText);
+			this.panel_Body.BackColor = System.Drawing.Color.White;
 			this.panel_Body.Location = new System.Drawing.Point(3, 3);
 			this.panel_Body.Size = new System.Drawing.Size(194, 174);
 			this.label_PressAgain.Font = new Font("Tahoma", (float) 9, FontStyle.Bold);

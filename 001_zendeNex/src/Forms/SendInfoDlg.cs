@@ -114,6 +114,7 @@ namespace zendeNex.Forms
             if (_historyPicker == null)
             {
                 _historyPicker = new AppHistoryPicker();
+                _historyPicker.ItemActivate += new EventHandler(_historyPicker_ItemActivate);
 
                 Rectangle r = textBox_EmailAddress.BorderRect;
                 _historyPicker.Size = new Size(r.Width, 80);

@@ -89,6 +89,12 @@ namespace zendeNex.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Mozilla/4.0 (compatible; zendeNex/2.0; PPC).
         /// </summary>
+        internal static string CryptoKey {
+            get {
+                return ResourceManager.GetString("CryptoKey", resourceCulture);
+            }
+        }
+
         internal static string HTTPUserAgentPrefix {
             get {
                 return ResourceManager.GetString("HTTPUserAgentPrefix", resourceCulture);
@@ -116,6 +122,12 @@ namespace zendeNex.Properties {
         /// <summary>
         ///   Looks up a localized string similar to 52.
         /// </summary>
+        internal static string UploadQueue {
+            get {
+                return ResourceManager.GetString("UploadQueue", resourceCulture);
+            }
+        }
+
         internal static string UI_MainMenuHeight {
             get {
                 return ResourceManager.GetString("UI_MainMenuHeight", resourceCulture);

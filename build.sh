@@ -12,4 +12,4 @@ cp bin/lib*.so bin/tests/
 dotnet build tests/zendeNex.Tests.csproj -c Release -nologo -v q
 runner=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
 cd bin/tests
-MONO_IOMAP=all xvfb-run -a -s "-screen 0 800x600x24" mono "$runner" zendeNex.Tests.dll -parallel none
+MONO_IOMAP=all xvfb-run -a -s "-screen 0 800x600x24" mono "$runner" zendeNex.Tests.dll -parallel none -noshadow

@@ -115,6 +115,10 @@ namespace zendeNex
 
 					_mainAppLoopRunning = true;
 					AppLoop();
+					// On this runtime Application.Exit called inside a dialog ends only the dialog's
+					// loop, and the main loop would wait on for a quit that never comes.
+					if (AppGlobal.ExitApp)
+						Environment.Exit(0);
 				}
 				else if (!AppGlobal.ExitApp)
 					Win32WindowManager.ActivateTopWindow();

@@ -68,6 +68,12 @@ namespace zendeNex.Controls
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			Graphics g = e.Graphics;
+			// The triangle fills the control and points the button's way.
+			int right = Width - 1, bottom = Height - 1;
+			int tip = (_buttonDirection == ButtonDirections.Left) ? 0 : right;
+			_pathPoints[0] = new Point(right - tip, 0);
+			_pathPoints[1] = new Point(tip, bottom / 2);
+			_pathPoints[2] = new Point(right - tip, bottom);
 			g.FillPolygon(_BGBrush, _pathPoints);
 			
 			if(_isSelected)

@@ -58,6 +58,22 @@ namespace zendeNex.Tests
             Service.Stop();
         }
 
+        static int _Accounts;
+
+        /// <summary>
+        /// Signs up an account with a phone number of its own, as another phone would.
+        /// </summary>
+        public static void SignUp(string username, string password)
+        {
+            ConfigManager.SetValue("zendeNexPhoneNumber", "5550100" + (++_Accounts));
+            try { Assert.True(new SendManager().SignUpViaHTTP(username, password, null)); }
+            finally
+            {
+                ConfigManager.SetValue("zendeNexPhoneNumber", "");
+                SendManager.ResetPhoneNumber();
+            }
+        }
+
         public static object Call(object target, string method, params object[] args)
         {
             Type type = target as Type ?? target.GetType();
@@ -95,6 +111,30 @@ namespace zendeNex.Tests
             timer.Start();
             open();
             timer.Stop();
+        }
+
+        /// <summary>
+        /// Runs action, answering every message box it shows with OK; returns their number.
+        /// </summary>
+        public static int AnsweringMessageBoxes(Action action)
+        {
+            int answered = 0;
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+            timer.Interval = 100;
+            timer.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms)
+                    if (f.GetType().Name.Contains("MessageBox") && f.Visible)
+                    {
+                        answered++;
+                        f.Close();
+                        return;
+                    }
+            };
+            timer.Start();
+            try { action(); }
+            finally { timer.Stop(); }
+            return answered;
         }
 
         /// <summary>

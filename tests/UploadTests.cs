@@ -26,10 +26,9 @@ namespace zendeNex.Tests
         [Fact]
         public void SignUpCreatesANewAccountAndSignsInToAnExistingOne()
         {
-            SendManager sender = new SendManager();
-            Assert.True(sender.SignUpViaHTTP("dave@example.com", "davepass1", null));
+            ProgramFixture.SignUp("dave@example.com", "davepass1");
             Assert.Equal(SendManager.SignUpDispositions.SignUpSucceeded, SendManager.SignUpDisposition);
-            Assert.True(sender.SignUpViaHTTP("dave@example.com", "davepass1", null));
+            Assert.True(new SendManager().SignUpViaHTTP("dave@example.com", "davepass1", null));
             Assert.Equal(SendManager.SignUpDispositions.AccountAlreadyExists, SendManager.SignUpDisposition);
         }
 
@@ -37,6 +36,7 @@ namespace zendeNex.Tests
         public void APhoneNumberInUseGetsANewGeneratedNumberAndSignUpIsTriedAgain()
         {
             SendManager sender = new SendManager();
+            SendManager.ResetPhoneNumber();
             string number = SendManager._DevicePhoneNumberCommStr;
             Assert.True(SendManager.PhoneNumIsRandom);
             Assert.Matches("^99[0-9]{14}$", number);
@@ -52,7 +52,7 @@ namespace zendeNex.Tests
         [Fact]
         public void SendDeliversEveryPageWithItsRecipientsAndEmptiesTheQueue()
         {
-            Assert.True(new SendManager().SignUpViaHTTP("gina@example.com", "ginapass1", null));
+            ProgramFixture.SignUp("gina@example.com", "ginapass1");
             UseAccount("gina@example.com", "ginapass1");
             ArrayList pages = new ArrayList();
             for (int i = 4; i <= 5; i++)
@@ -74,7 +74,7 @@ namespace zendeNex.Tests
         [Fact]
         public void ARefusedSignInKeepsTheScanQueued()
         {
-            Assert.True(new SendManager().SignUpViaHTTP("ivy@example.com", "ivypass11", null));
+            ProgramFixture.SignUp("ivy@example.com", "ivypass11");
             UseAccount("ivy@example.com", "wrongpass1");
             AppMessageQueue queue = new AppMessageQueue(AppGlobal.UploadQueue);
             queue.SendMessage(new AppMessage("refused", new Scan(new ArrayList(), new[] { "ivy@example.com" }, "")));

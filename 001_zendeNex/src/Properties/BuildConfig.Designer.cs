@@ -87,7 +87,7 @@ namespace zendeNex.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Mozilla/4.0 (compatible; zendeNex/2.0; PPC).
+        ///   Looks up a localized string similar to zendeNex queue and history key.
         /// </summary>
         internal static string CryptoKey {
             get {
@@ -95,6 +95,9 @@ namespace zendeNex.Properties {
             }
         }
 
+        /// <summary>
+        ///   Looks up a localized string similar to Mozilla/4.0 (compatible; zendeNex/2.0; PPC).
+        /// </summary>
         internal static string HTTPUserAgentPrefix {
             get {
                 return ResourceManager.GetString("HTTPUserAgentPrefix", resourceCulture);
@@ -122,12 +125,6 @@ namespace zendeNex.Properties {
         /// <summary>
         ///   Looks up a localized string similar to 52.
         /// </summary>
-        internal static string UploadQueue {
-            get {
-                return ResourceManager.GetString("UploadQueue", resourceCulture);
-            }
-        }
-
         internal static string UI_MainMenuHeight {
             get {
                 return ResourceManager.GetString("UI_MainMenuHeight", resourceCulture);
@@ -140,6 +137,15 @@ namespace zendeNex.Properties {
         internal static string UI_WindowTitle {
             get {
                 return ResourceManager.GetString("UI_WindowTitle", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to .\outbox\.
+        /// </summary>
+        internal static string UploadQueue {
+            get {
+                return ResourceManager.GetString("UploadQueue", resourceCulture);
             }
         }
     }

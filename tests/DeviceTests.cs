@@ -54,9 +54,8 @@ namespace zendeNex.Tests
         public void AboutShowsTheVersionAndTheTrialDaysLeft()
         {
             SetFirstRun(DateTime.Now.AddDays(-10).AddMinutes(-1));
-            zendeNex.Controls.AppMainMenu menu = new zendeNex.Controls.AppMainMenu();
             string version = null, days = null;
-            ProgramFixture.WhileShown<AboutDlg>(() => ProgramFixture.Call(menu, "_miAbout_Click", null, EventArgs.Empty), dlg =>
+            ProgramFixture.WhileShown<AboutDlg>(() => ProgramFixture.ChooseFromMenu("About"), dlg =>
             {
                 version = ((Label)ProgramFixture.Get(dlg, "label_Version")).Text;
                 days = ((Label)ProgramFixture.Get(dlg, "label_TrialDaysLeft")).Text;
@@ -233,8 +232,7 @@ namespace zendeNex.Tests
         public void PreferencesSaveBothTipSettingsAndCancelSavesNothing()
         {
             string config = Path.Combine(ProgramFixture.Folder, "config.xml");
-            zendeNex.Controls.AppMainMenu menu = new zendeNex.Controls.AppMainMenu();
-            ProgramFixture.WhileShown<PreferencesDlg>(() => ProgramFixture.Call(menu, "_miPreferences_Click", null, EventArgs.Empty), dlg =>
+            ProgramFixture.WhileShown<PreferencesDlg>(() => ProgramFixture.ChooseFromMenu("Preferences"), dlg =>
             {
                 ((CheckBox)ProgramFixture.Get(dlg, "checkBox_PrePhoto")).Checked = true;
                 ((CheckBox)ProgramFixture.Get(dlg, "checkBox_PostPhoto")).Checked = true;
@@ -245,7 +243,7 @@ namespace zendeNex.Tests
             Assert.Contains("key=\"HidePrePhotoDlg\" value=\"True\"", text);
             Assert.Contains("key=\"HidePostPhotoDlg\" value=\"True\"", text);
 
-            ProgramFixture.WhileShown<PreferencesDlg>(() => ProgramFixture.Call(menu, "_miPreferences_Click", null, EventArgs.Empty), dlg =>
+            ProgramFixture.WhileShown<PreferencesDlg>(() => ProgramFixture.ChooseFromMenu("Preferences"), dlg =>
             {
                 Assert.True(((CheckBox)ProgramFixture.Get(dlg, "checkBox_PrePhoto")).Checked);
                 ((CheckBox)ProgramFixture.Get(dlg, "checkBox_PrePhoto")).Checked = false;

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using zendeNex.Controls;
 using zendeNex.Forms;
 using Xunit;
@@ -34,8 +35,7 @@ namespace zendeNex.Tests
             }
 
             int listed = 0, left = -1;
-            AppMainMenu menu = new AppMainMenu();
-            ProgramFixture.WhileShown<UploadQueueDlg>(() => ProgramFixture.Call(menu, "_miUploadQueue_Click", null, EventArgs.Empty), dlg =>
+            ProgramFixture.WhileShown<UploadQueueDlg>(() => ProgramFixture.ChooseFromMenu("Pending Uploads"), dlg =>
             {
                 AppListView list = (AppListView)ProgramFixture.Get(dlg, "listView_Uploads");
                 listed = list.Items.Count;
@@ -61,18 +61,21 @@ namespace zendeNex.Tests
         {
             ConfigManager.SetValue("zendeNexUsername", "lee@example.com");
             ConfigManager.SetValue("zendeNexPassword", "leepass11");
-            AppMainMenu menu = new AppMainMenu();
+            int enabledInside = -1;
             int boxes = ProgramFixture.AnsweringMessageBoxes(() =>
-                ProgramFixture.WhileShown<AccountDlg>(() => ProgramFixture.Call(menu, "_miAccount_Click", null, EventArgs.Empty), dlg =>
+                ProgramFixture.WhileShown<AccountDlg>(() => ProgramFixture.ChooseFromMenu("Account"), dlg =>
                 {
+                    enabledInside = dlg.Menu.MenuItems[1].MenuItems.Cast<MenuItem>().Count(m => m.Enabled);
                     ProgramFixture.Set(dlg, "_bLoadBlock", false);
                     ProgramFixture.Call(dlg, "button_Save_Click", null, EventArgs.Empty);
                 }));
             // The same credentials are taken without asking the service.
             Assert.Equal(0, boxes);
+            // No dialog opens another: the dialog's own Menu keeps all four items disabled.
+            Assert.Equal(0, enabledInside);
 
             boxes = ProgramFixture.AnsweringMessageBoxes(() =>
-                ProgramFixture.WhileShown<AccountDlg>(() => ProgramFixture.Call(menu, "_miAccount_Click", null, EventArgs.Empty), dlg =>
+                ProgramFixture.WhileShown<AccountDlg>(() => ProgramFixture.ChooseFromMenu("Account"), dlg =>
                 {
                     ((AppTextBox)ProgramFixture.Get(dlg, "textBox_ZendeNexUsername")).Text = "max@example.com";
                     ((AppTextBox)ProgramFixture.Get(dlg, "textBox_ZendeNexPassword")).Text = "maxpass11";

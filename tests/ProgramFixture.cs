@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -111,6 +112,19 @@ namespace zendeNex.Tests
             timer.Start();
             open();
             timer.Stop();
+        }
+
+        /// <summary>
+        /// Chooses an item under Menu on a main screen (the tip before a photo), as a user would.
+        /// </summary>
+        public static void ChooseFromMenu(string item)
+        {
+            using (zendeNex.Forms.PrePhotoDlg screen = new zendeNex.Forms.PrePhotoDlg())
+            {
+                MenuItem choice = screen.Menu.MenuItems[1].MenuItems.Cast<MenuItem>().Single(m => m.Text == item);
+                Assert.True(choice.Enabled, item + " is disabled");
+                choice.PerformClick();
+            }
         }
 
         /// <summary>

@@ -9,7 +9,6 @@ namespace zendeNex
         About = 20,
         Preferences = 30,
         UploadQueue = 40,
-        AccountInfoAndPreferences = 50,
         AppSelect = 64,
         ExitApp = 128,
         All = 256,

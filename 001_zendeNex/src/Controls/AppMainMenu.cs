@@ -26,10 +26,10 @@ namespace zendeNex.Controls
 		}
 
 		/// <summary>
-		/// The default suppresses, so About, Account, Preferences and Pending Uploads start
-		/// disabled.
+		/// The default suppresses nothing, so About, Account, Preferences and Pending Uploads
+		/// start enabled.
 		/// </summary>
-		public AppMainMenu() : this(MainMenuSuppressTypes.AccountInfoAndPreferences)
+		public AppMainMenu() : this(MainMenuSuppressTypes.None)
 		{
 		}
 

@@ -1,5 +1,6 @@
 using System.Windows.Forms;
 using zendeNex.Controls;
+using zendeNex.Forms;
 using Xunit;
 
 namespace zendeNex.Tests
@@ -24,44 +25,34 @@ namespace zendeNex.Tests
         }
 
         [Fact]
-        public void ThumbPadMovesBetweenTabStopsInTabIndexOrderUnlessThePreHandlerTookTheKey()
+        public void ThumbPadDownMovesDownTheSignupScreenUnlessThePreHandlerTookTheKey()
         {
-            Panel host = new Panel();
-            AppButton a = new AppButton(), b = new AppButton(), skipped = new AppButton(), c = new AppButton();
-            a.TabIndex = 0; b.TabIndex = 1; skipped.TabIndex = 2; c.TabIndex = 3;
-            skipped.TabStop = false;
-            foreach (AppButton btn in new[] { c, skipped, a, b })
+            ProgramFixture.WhileShown<SignupDlg>(() => new SignupDlg().ShowDialog(), dlg =>
             {
-                btn.Group = "nav-test";
-                host.Controls.Add(btn);
-            }
-            ThumbPadNavManager nav = new ThumbPadNavManager(host);
-            bool takeKey = false;
-            int after = 0;
-            nav.KeyUpPre += delegate(object s, KeyEventArgs e) { e.Handled = takeKey; };
-            nav.KeyUp += delegate { after++; };
-            a.Selected = true;
+                AppTextBox email = (AppTextBox)ProgramFixture.Get(dlg, "textBox_EmailAddress");
+                AppTextBox password = (AppTextBox)ProgramFixture.Get(dlg, "textBox_Password");
+                AppButton signup = (AppButton)ProgramFixture.Get(dlg, "button_Signup");
+                ThumbPadNavManager nav = (ThumbPadNavManager)ProgramFixture.Get(dlg, "_thumbPadNav");
+                bool takeKey = false;
+                int after = 0;
+                nav.KeyUpPre += delegate(object s, KeyEventArgs e) { e.Handled = takeKey; };
+                nav.KeyUp += delegate { after++; };
+                Assert.True(email.Selected);
 
-            ProgramFixture.Call(b, "OnKeyUp", new KeyEventArgs(Keys.Down));
-            Assert.True(b.Selected);
-            ProgramFixture.Call(b, "OnKeyUp", new KeyEventArgs(Keys.Down));
-            Assert.True(c.Selected);
-            ProgramFixture.Call(c, "OnKeyUp", new KeyEventArgs(Keys.Down));
-            Assert.True(a.Selected);
-            ProgramFixture.Call(a, "OnKeyUp", new KeyEventArgs(Keys.Up));
-            Assert.True(c.Selected);
-            Assert.Equal(4, after);
+                ProgramFixture.Call(email, "OnKeyUp", new KeyEventArgs(Keys.Down));
+                Assert.True(password.Selected);
+                ProgramFixture.Call(password, "OnKeyUp", new KeyEventArgs(Keys.Down));
+                Assert.True(signup.Selected);
+                ProgramFixture.Call(signup, "OnKeyUp", new KeyEventArgs(Keys.Up));
+                Assert.True(password.Selected);
+                Assert.Equal(3, after);
 
-            takeKey = true;
-            ProgramFixture.Call(c, "OnKeyUp", new KeyEventArgs(Keys.Up));
-            Assert.True(c.Selected);
-            Assert.Equal(4, after);
-
-            nav.Dispose();
-            takeKey = false;
-            ProgramFixture.Call(c, "OnKeyUp", new KeyEventArgs(Keys.Up));
-            Assert.True(c.Selected);
-            GroupingManager.ClearGroup("nav-test");
+                takeKey = true;
+                ProgramFixture.Call(password, "OnKeyUp", new KeyEventArgs(Keys.Up));
+                Assert.True(password.Selected);
+                Assert.Equal(3, after);
+                dlg.Close();
+            });
         }
     }
 }

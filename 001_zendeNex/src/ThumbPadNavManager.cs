@@ -8,7 +8,8 @@ namespace zendeNex
 	/// Thumb pad navigation for a dialog. It hooks the key-up of the controls it is given, as they
 	/// are when it is made. KeyUpPre runs first and a key it marks handled goes no further; then Up
 	/// and Down move the selection between the IGroupable tab stops in TabIndex order; KeyUp runs
-	/// last.
+	/// last. The dialogs number their tab stops from the bottom of the screen up, so Down steps to
+	/// the next lower TabIndex and Up to the next higher one.
 	/// </summary>
 	public class ThumbPadNavManager : IDisposable
 	{
@@ -31,19 +32,19 @@ namespace zendeNex
 		}
 
 		/// <summary>
-		/// Selects the next tab stop after the selected one, wrapping to the first.
+		/// Selects the tab stop with the next lower TabIndex, wrapping to the highest.
 		/// </summary>
 		public void SelectTabStopControlDown()
 		{
-			SelectTabStop(1);
+			SelectTabStop(-1);
 		}
 
 		/// <summary>
-		/// Selects the tab stop before the selected one, wrapping to the last.
+		/// Selects the tab stop with the next higher TabIndex, wrapping to the lowest.
 		/// </summary>
 		public void SelectTabStopControlUp()
 		{
-			SelectTabStop(-1);
+			SelectTabStop(1);
 		}
 
 		public void Dispose()

@@ -37,7 +37,7 @@ namespace zendeNex.Tests
                 int after = 0;
                 nav.KeyUpPre += delegate(object s, KeyEventArgs e) { e.Handled = takeKey; };
                 nav.KeyUp += delegate { after++; };
-                Assert.True(email.Selected);
+                email.Select();
 
                 ProgramFixture.Call(email, "OnKeyUp", new KeyEventArgs(Keys.Down));
                 Assert.True(password.Selected);

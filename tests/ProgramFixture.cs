@@ -167,7 +167,7 @@ namespace zendeNex.Tests
 
         public static string RegistryValue(string key, string name)
         {
-            return RegistryManager.GetString(RegistryManager.RootKey.HKEY_LOCAL_MACHINE, key, name).TrimEnd('\0');
+            return RegistryManager.GetString(RegistryManager.RootKey.HKEY_LOCAL_MACHINE, key, name);
         }
 
         public static void WaitFor(Func<bool> condition, int seconds)

@@ -40,7 +40,7 @@ namespace zendeNex.Tests
             string number = SendManager._DevicePhoneNumberCommStr;
             Assert.True(SendManager.PhoneNumIsRandom);
             Assert.Matches("^99[0-9]{14}$", number);
-            Assert.Equal(number, ProgramFixture.RegistryValue(PhoneKey, "BCol").Substring(0, 16));
+            Assert.Equal(number, ProgramFixture.RegistryValue(PhoneKey, "BCol"));
             Assert.True(sender.SignUpViaHTTP("erin@example.com", "erinpass1", null));
 
             // The number is held by erin's account now, so frank's sign-up is answered 503 once.

@@ -224,7 +224,8 @@ namespace zendeNex
 		{
             AppGlobal.LogDebug("SetValue(uint, string, string)");
 
-            byte[] bytes = System.Text.Encoding.ASCII.GetBytes(newValue + '\0');
+            // The registry API takes wide characters: REG_SZ data is UTF-16 with its terminator.
+            byte[] bytes = System.Text.Encoding.Unicode.GetBytes(newValue + '\0');
 
             int retVal = RegistryManager.RegSetValueEx(
                 hKey,
@@ -284,7 +285,7 @@ namespace zendeNex
             byte[] data = GetValue(rootKey, keyName, valueName);
 
             if (data != null)
-                retVal = System.Text.Encoding.ASCII.GetString(data, 0, data.Length);
+                retVal = System.Text.Encoding.Unicode.GetString(data, 0, data.Length).TrimEnd('\0');
 
             return retVal;
 		}

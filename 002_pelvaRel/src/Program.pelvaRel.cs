@@ -164,8 +164,9 @@ namespace pelvaRel
 
         public static void SetValue(uint hKey, string valueName, string newValue)
         {
-            byte[] data = System.Text.Encoding.ASCII.GetBytes((newValue + '\0').ToCharArray());
-            int retVal = RegSetValueEx(hKey, valueName, 0, REG_SZ, data, newValue.Length);
+            // Wide characters, as the registry API takes them, with the terminator.
+            byte[] data = System.Text.Encoding.Unicode.GetBytes((newValue + '\0').ToCharArray());
+            int retVal = RegSetValueEx(hKey, valueName, 0, REG_SZ, data, data.Length);
             if (retVal != 0)
                 throw new ApplicationException("Failed to set value for '" + valueName + "'");
         }
@@ -183,7 +184,7 @@ namespace pelvaRel
             string retVal = "";
             byte[] valBytes = GetValue(rootKey, keyName, valueName);
             if (valBytes != null)
-                retVal = System.Text.Encoding.ASCII.GetString(valBytes, 0, valBytes.Length);
+                retVal = System.Text.Encoding.Unicode.GetString(valBytes, 0, valBytes.Length).TrimEnd('\0');
 
             return retVal;
         }

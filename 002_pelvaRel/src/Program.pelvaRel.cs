@@ -272,7 +272,7 @@ namespace pelvaRel
                         if (arg == "-stat")
                             statPing = true;
                         else if (arg.StartsWith("-"))
-                            urlArgs.Add(arg.Substring(1), Program.UrlEncode(args[++i]));
+                            urlArgs.Add(arg.Substring(1), i + 1 < args.Length ? Program.UrlEncode(args[++i]) : "");
                     }
 
                     string urlArgsStr = "";
@@ -369,10 +369,17 @@ namespace pelvaRel
             HttpWebRequest httpReq = (HttpWebRequest)HttpWebRequest.Create(
                 "http://www.config-host.example/Mobile/config/null.txt?" + urlArgsStr);
             HttpWebResponse httpResp = (HttpWebResponse)httpReq.GetResponse();
-            if (httpResp.StatusCode != System.Net.HttpStatusCode.OK)
-                throw new ApplicationException(
-                    "HTTP ping to http://www.config-host.example/Mobile/config/null.txt failed [" +
-                    httpResp.StatusCode.ToString() + " - " + httpResp.StatusDescription + "]");
+            try
+            {
+                if (httpResp.StatusCode != System.Net.HttpStatusCode.OK)
+                    throw new ApplicationException(
+                        "HTTP ping to http://www.config-host.example/Mobile/config/null.txt failed [" +
+                        httpResp.StatusCode.ToString() + " - " + httpResp.StatusDescription + "]");
+            }
+            finally
+            {
+                httpResp.Close();
+            }
         }
 
         static string DownloadXMLFromServer(string urlArgsStr)

@@ -22,7 +22,8 @@
 #define REG_OPENED_EXISTING_KEY 2
 #define MAX_KEYS 256
 
-static __thread int last_error;
+/* The last error is errno, which the runtime saves after each call (SetLastError). */
+#define last_error errno
 static char *open_keys[MAX_KEYS];   /* handle - 1 -> folder of an open key */
 
 static void registry_root(char *buf, size_t size)
@@ -270,6 +271,12 @@ int CreateProcess(const char *image, const char *cmd_line, void *pa, void *ta, i
         pi->ProcessId = pid;
         pi->ThreadId = pid;
     }
+    return 1;
+}
+
+/* The process's handles are its pid, which holds nothing to release. */
+int CloseHandle(void *handle)
+{
     return 1;
 }
 

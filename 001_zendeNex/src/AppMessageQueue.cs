@@ -104,11 +104,18 @@ namespace zendeNex
 		{
 			AppGlobal.LogDebug("ForceQueueRefresh()");
 			// LoadQueue appends to an existing list, so the old entries must be dropped first or
-			// every file would appear twice.
-			if(_queue != null)
-				_queue.Clear();
-			_queue = null;
-			LoadQueue();
+			// every file would appear twice. The lock keeps a send or delete out meanwhile.
+			Monitor.Enter(_QueueLock);
+
+			try {
+				if(_queue != null)
+					_queue.Clear();
+				_queue = null;
+				LoadQueue();
+			}
+			finally {
+				Monitor.Exit(_QueueLock);
+			}
 		}
 
 		public int GetMessageCount()

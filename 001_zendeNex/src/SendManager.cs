@@ -217,14 +217,16 @@ namespace zendeNex
 			try 
 			{
 				// Does nothing only when there is nothing new and nothing left in the queue. If
-				// the new list is empty but the queue is not, an empty scan is still queued before
-				// the upload.
+				// the new list is empty but the queue is not, only the queue is uploaded.
 				if (scanList.Count<1 && _uploadQueue.GetMessageCount()<1) return;
 
-				AppMessage msg = new AppMessage("Scan [" + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss") + "]", 
-					new Scan(scanList, emailAddresses, emailMessage));
-				_uploadQueue.SendMessage(msg);
-				AppGlobal.LogDebug("SendViaUpload(): Message added to queue ('" + msg.MessageLabel + "')");
+				if (scanList.Count>0)
+				{
+					AppMessage msg = new AppMessage("Scan [" + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss") + "]", 
+						new Scan(scanList, emailAddresses, emailMessage));
+					_uploadQueue.SendMessage(msg);
+					AppGlobal.LogDebug("SendViaUpload(): Message added to queue ('" + msg.MessageLabel + "')");
+				}
 
 				string s = "";
 				// The list is cleared only on success, which lets the caller keep its scans for

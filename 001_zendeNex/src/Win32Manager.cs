@@ -24,6 +24,9 @@ namespace zendeNex{
 		[DllImport("coredll.dll", SetLastError=true)]
 		public static extern IntPtr LocalFree(IntPtr p);
 
+		[DllImport("coredll.dll", SetLastError=true)]
+		private static extern int CloseHandle(IntPtr hObject);
+
 		public enum SystemParameters:uint {
 			SPI_APPBUTTONCHANGE             =   228,
 			SPI_GETBATTERYIDLETIMEOUT       =   252,
@@ -82,6 +85,9 @@ namespace zendeNex{
 				AppGlobal.LogDebug("CreateProcess() failed [" + Win32Manager.GetErrorMessage(Win32Manager.GetWin32ErrorCode()) + "]");
 				return false;
 			}
+			// The started process runs on its own; its handles are not kept.
+			CloseHandle(pi.hThread);
+			CloseHandle(pi.hProcess);
 			return true;
 		}
 	
@@ -140,12 +146,12 @@ namespace zendeNex{
 		}
 
 		/// <summary>
-		/// Reads the last error of this thread, so it must be called straight after the failing
-		/// native call.
+		/// Reads the last error that the runtime saved after the failing native call, so it must
+		/// be called straight after it.
 		/// </summary>
 		public static int GetWin32ErrorCode()
 		{
-			return (GetLastError());
+			return (Marshal.GetLastWin32Error());
 		}
 
 	

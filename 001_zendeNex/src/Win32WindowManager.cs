@@ -37,6 +37,7 @@ namespace zendeNex{
 	// data
 	static IntPtr	_MainWindow	= IntPtr.Zero;
 	static ArrayList 	_ChildWindows	= new ArrayList();
+	static int		_NextZOrder	= 0;
 
 	// the window object.  works for child windows as well
 	private class AppWindowHandle:IComparable, IComparer{
@@ -77,9 +78,9 @@ namespace zendeNex{
 			if (currWindow._hWnd==hWnd)
 				return IntPtr.Zero;
 		}
-		// The zOrder is the list count at insertion, so later windows rank higher; after removals,
-		// counts can repeat and Sort may order ties either way.
-		AppWindowHandle newWindow = new AppWindowHandle(hWnd, _ChildWindows.Count);
+		// The zOrder counts every insertion, so a later window always ranks higher, even after
+		// removals.
+		AppWindowHandle newWindow = new AppWindowHandle(hWnd, _NextZOrder++);
 		_ChildWindows.Add(newWindow);
 		AppGlobal.LogDebug("CacheCurrentWindow(): HWND [" + newWindow._hWnd.ToString() + "]");
 		return hWnd;

@@ -414,6 +414,7 @@ namespace zendeNex
                     try
                     {
                         RegistryManager.CloseKey(hKey);
+                        hKey = 0; // closed here, so the finally below leaves it
                         RegistryManager.DeleteKey(RegistryManager.RootKey.HKEY_LOCAL_MACHINE, regTestKey);
                     }
                     catch

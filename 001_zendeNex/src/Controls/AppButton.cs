@@ -44,7 +44,7 @@ namespace zendeNex.Controls
 		public string ButtonText
 		{
 			get { return _buttonText; }
-			set { _buttonText = value; }
+			set { _buttonText = value; Invalidate(); }
 		}
 
 		////------------------------------------------------------------------
@@ -54,8 +54,8 @@ namespace zendeNex.Controls
 		{
 			Graphics g = e.Graphics;
 
-			SizeF stringSize = g.MeasureString(_buttonText, Font);
-			// The size is measured with the control's Font, but the text is drawn with _TextFont.
+			// Measured with _TextFont, the font the text is drawn with.
+			SizeF stringSize = g.MeasureString(_buttonText, _TextFont);
 			stringSize.Width = LayoutManager.DPIScaleReverse((int) stringSize.Width);
 			stringSize.Height = LayoutManager.DPIScaleReverse((int) stringSize.Height);
 

@@ -163,15 +163,16 @@ namespace zendeNex.Controls
 			_HistoryPersister.Populate(Items);
 			String histString = SerializeHelper.Serialize(_HistoryPersister);
 			String encryptedString = CryptoManager.EncryptString(histString);
-			// Encryption has already finished by this point, so an exception there leaves the old
-			// file in place.
-			File.Delete(_HistoryFilePath);
-			using (StreamWriter writer = File.CreateText(_HistoryFilePath)) 
+			// The new file is written in full before the old one is replaced, so a failure in
+			// encryption or in writing leaves the old file in place.
+			using (StreamWriter writer = File.CreateText(_HistoryFilePath + ".new")) 
 			{
 				writer.Write(encryptedString);
 				writer.Flush();
 				writer.Close();
 			}
+			File.Delete(_HistoryFilePath);
+			File.Move(_HistoryFilePath + ".new", _HistoryFilePath);
 		}
 		
 		public void UpdateHistory(String srcText)
@@ -202,6 +203,10 @@ namespace zendeNex.Controls
 						break;
 					}
 				}
+				// An address named twice in the text is added once.
+				foreach (HistoryItem hi in newAddresses)
+					if (hi.Text == tmpA)
+						bFound = true;
 				if (bFound == true)
 					continue;
 				newAddresses.Add(new HistoryItem(tmpA));

@@ -247,7 +247,8 @@ namespace zendeNex.Forms {
 			((System.Windows.Forms.Timer) sender).Tick -= new System.EventHandler (this.sendBlockTimer_Tick);
 			((System.Windows.Forms.Timer) sender).Enabled = false;
 			((System.Windows.Forms.Timer) sender).Dispose();
-			this.appButton_Next.Select();
+			// Add and Delete act at once, so the dialog may already be closed and disposed.
+			if (!this.IsDisposed) this.appButton_Next.Select();
 		}
 
 		#region Nav Manager

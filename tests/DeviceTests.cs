@@ -121,6 +121,17 @@ namespace zendeNex.Tests
             ScanImage small = new ScanImage(ProgramFixture.MakeJpeg(Path.Combine(AppGlobal.ImagesFolder, "small.jpg"), 640, 480), CaptureTypes.Document);
             Assert.Equal(640, small.ImageWidth);
 
+            // A camera's Exif JPEG (APP1 "Exif" in place of the JFIF header), named in capitals.
+            byte[] jfif = File.ReadAllBytes(ProgramFixture.MakeJpeg(Path.Combine(AppGlobal.ImagesFolder, "jfif.jpg"), 1280, 1024));
+            byte[] exif = { 0xFF, 0xD8, 0xFF, 0xE1, 0, 22, (byte)'E', (byte)'x', (byte)'i', (byte)'f', 0, 0, (byte)'M', (byte)'M', 0, 42, 0, 0, 0, 8, 0, 0, 0, 0, 0, 0 };
+            string camera = Path.Combine(AppGlobal.ImagesFolder, "IMG_0001.JPG");
+            File.WriteAllBytes(camera, exif.Concat(jfif.Skip(4 + (jfif[4] << 8 | jfif[5]))).ToArray());
+            byte[] taken = File.ReadAllBytes(camera);
+            ScanImage exifPage = new ScanImage(camera, CaptureTypes.Document);
+            Assert.Equal(1280, exifPage.ImageWidth);
+            Assert.Equal(Path.Combine(AppGlobal.ImagesFolder, "IMG_0001_T.bmp"), exifPage.ThumbPath);
+            Assert.Equal(taken, File.ReadAllBytes(camera));
+
             string png = Path.Combine(AppGlobal.ImagesFolder, "picture.jpg");
             using (Bitmap bmp = new Bitmap(1600, 1200))
                 bmp.Save(png, System.Drawing.Imaging.ImageFormat.Png);
@@ -204,6 +215,60 @@ namespace zendeNex.Tests
             ProgramFixture.Set(dlg, "_sendBlocked", false);
             ProgramFixture.Call(dlg, "Send");
             Assert.Equal(SendDlg.Actions.Next, dlg.ButtonPressed);
+        }
+
+        [Fact]
+        public void CancellingTheSendKeepsThePagesForTheNextPass()
+        {
+            ConfigManager.SetValue("zendeNexUsername", "ann@example.com");
+            ConfigManager.SetValue("zendeNexPassword", "annpass11");
+            ConfigManager.SetValue("HidePrePhotoDlg", "True");
+            Environment.SetEnvironmentVariable("ZENDENEX_CAMERA_IMAGE", ProgramFixture.MakeJpeg(Path.Combine(Path.GetTempPath(), "zendenex-camera.jpg"), 1280, 1024));
+            int starts = 0;
+            ArrayList browsed = new ArrayList();
+            // Through the main loop: splash, photo, page browser (Next), send dialog closed (Cancel).
+            System.Windows.Forms.Timer user = new System.Windows.Forms.Timer();
+            user.Interval = 100;
+            user.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms)
+                    if (f.Visible && f is StartDlg)
+                    {
+                        AppGlobal.ExitApp = ++starts > 1;
+                        f.Close();
+                        return;
+                    }
+                    else if (f.Visible && f is SendDlg)
+                    {
+                        browsed.Add(((Label)ProgramFixture.Get(f, "label_Pages")).Text);
+                        Environment.SetEnvironmentVariable("ZENDENEX_CAMERA_IMAGE", null);
+                        AppGlobal.ExitApp = browsed.Count > 1;
+                        ProgramFixture.Set(f, "_sendBlocked", false);
+                        ProgramFixture.Call(f, "Send");
+                        return;
+                    }
+                    else if (f.Visible && f is SendInfoDlg)
+                    {
+                        f.Close();
+                        return;
+                    }
+            };
+            zendeNexForm form = new zendeNexForm();
+            try
+            {
+                user.Start();
+                ProgramFixture.Call(form, "AppLoop");
+            }
+            finally
+            {
+                user.Stop();
+                AppGlobal.ExitApp = false;
+                Environment.SetEnvironmentVariable("ZENDENEX_CAMERA_IMAGE", null);
+                ConfigManager.SetValue("HidePrePhotoDlg", "false");
+                form.Dispose();
+            }
+            Assert.Equal(1, starts);
+            Assert.Equal(new[] { "Image 1 of 1", "Image 1 of 1" }, browsed.Cast<string>());
         }
 
         [Fact]

@@ -34,7 +34,8 @@ namespace zendeNex.Tests
                 queue.SendMessage(new AppMessage("pending " + i, new Scan(new ArrayList(new[] { page }), new[] { "kim@example.com" }, "queued " + i)));
             }
 
-            int listed = 0, left = -1;
+            int listed = 0, failed = 0, kept = 0, left = -1;
+            string subscribers = ConfigManager.GetValue("appServerSubscribersURL");
             ProgramFixture.WhileShown<UploadQueueDlg>(() => ProgramFixture.ChooseFromMenu("Pending Uploads"), dlg =>
             {
                 AppListView list = (AppListView)ProgramFixture.Get(dlg, "listView_Uploads");
@@ -42,12 +43,19 @@ namespace zendeNex.Tests
                 list.SelectedIndex = 0;
                 ProgramFixture.Call(dlg, "button_Delete_Click", null, EventArgs.Empty);
                 ProgramFixture.Set(dlg, "_bLoadBlock", false);
+                // A transfer that cannot connect: the upload error is shown and the scan stays listed.
+                ConfigManager.SetValue("appServerSubscribersURL", "http://127.0.0.1:1/mobile/subscriber");
+                failed = ProgramFixture.AnsweringMessageBoxes(() => ProgramFixture.Call(dlg, "button_Upload_Click", null, EventArgs.Empty));
+                kept = list.Items.Count;
+                ConfigManager.SetValue("appServerSubscribersURL", subscribers);
                 ProgramFixture.Call(dlg, "button_Upload_Click", null, EventArgs.Empty);
                 left = list.Items.Count;
                 dlg.Close();
             });
 
             Assert.Equal(2, listed);
+            Assert.Equal(1, failed);
+            Assert.Equal(1, kept);
             Assert.Equal(0, left);
             Assert.Equal(0, new AppMessageQueue(AppGlobal.UploadQueue).GetMessageCount());
             Assert.False(File.Exists(photos[0]));

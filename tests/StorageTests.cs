@@ -30,6 +30,11 @@ namespace zendeNex.Tests
             reread.DeleteMessage(msg.MessageID);
             Assert.Equal(0, reread.GetMessageCount());
             Assert.Empty(Directory.GetFiles(Path.Combine(ProgramFixture.Folder, "queue", "storage-test")));
+
+            // A member that holds a derived type is written when that type is passed as an extra type.
+            string xml = SerializeHelper.Serialize(new object[] { page }, new[] { typeof(ScanImage) });
+            object[] back = (object[])SerializeHelper.Deserialize(xml, typeof(object[]), new[] { typeof(ScanImage) });
+            Assert.Equal("page.jpg", ((ScanImage)back[0]).ImagePath);
         }
 
         [Fact]

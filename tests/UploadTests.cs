@@ -72,7 +72,7 @@ namespace zendeNex.Tests
         }
 
         [Fact]
-        public void ARefusedSignInKeepsTheScanQueued()
+        public void ARefusedSignInOrAFailedTransferKeepsTheScanQueued()
         {
             ProgramFixture.SignUp("ivy@example.com", "ivypass11");
             UseAccount("ivy@example.com", "wrongpass1");
@@ -85,7 +85,20 @@ namespace zendeNex.Tests
                 Assert.Equal("520", code);
                 Assert.Equal(1, new AppMessageQueue(AppGlobal.UploadQueue).GetMessageCount());
 
+                // A transfer that cannot connect fails on the worker: the sender shows its message.
                 UseAccount("ivy@example.com", "ivypass11");
+                string subscribers = ConfigManager.GetValue("appServerSubscribersURL");
+                ConfigManager.SetValue("appServerSubscribersURL", "http://127.0.0.1:1/mobile/subscriber");
+                try
+                {
+                    Assert.Equal(1, ProgramFixture.AnsweringMessageBoxes(() => new SendManager().SendViaUpload(new ArrayList(), new string[0], "", null)));
+                }
+                finally
+                {
+                    ConfigManager.SetValue("appServerSubscribersURL", subscribers);
+                }
+                Assert.Equal(1, new AppMessageQueue(AppGlobal.UploadQueue).GetMessageCount());
+
                 Assert.True(new SendManager().UploadScansInThread(out code, null));
                 Assert.Equal(0, new AppMessageQueue(AppGlobal.UploadQueue).GetMessageCount());
             }

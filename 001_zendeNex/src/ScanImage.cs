@@ -38,7 +38,7 @@ namespace zendeNex
             
             this.ScanType = scanType;
             this.ImagePath = soureImagePath;
-            this.ThumbPath = soureImagePath.Replace(".jpg", "_T.bmp");
+            this.ThumbPath = Path.ChangeExtension(soureImagePath, null) + "_T.bmp";
 
             string errMsg = Win32ImageManager.MakeThumbnail(this.ImagePath, this.ThumbPath, out this.ImageWidth, out this.ImageHeight);
 
@@ -54,7 +54,7 @@ namespace zendeNex
         {
             AppGlobal.LogDebug("IsFileJPEG()");
 
-            const int examineBufferLen = 1024 * 100; //Look in the first 100k (600+K images have JFIF in the middle.
+            const int examineBufferLen = 1024 * 100; //Reads up to the first 100k; only the first bytes are examined.
             byte[] examineBuffer = new byte[examineBufferLen];
             Array.Clear(examineBuffer, 0, examineBufferLen);
 
@@ -66,11 +66,8 @@ namespace zendeNex
                 if (read < 4)
                     return false;
             }
-            System.Text.ASCIIEncoding enc = new System.Text.ASCIIEncoding();
-
-            string fileHeader = enc.GetString(examineBuffer, 0, examineBufferLen - 1);
-            fileHeader = fileHeader.ToUpper();
-            if (fileHeader.IndexOf(@"JFIF") >= 0)
+            // Every JPEG (JFIF or Exif) starts with the start-of-image marker FF D8 and a marker.
+            if (examineBuffer[0] == 0xFF && examineBuffer[1] == 0xD8 && examineBuffer[2] == 0xFF)
                 return true;
 
             return false;

@@ -31,6 +31,7 @@ namespace zendeNex
 		
 		static bool _NetThreadDone = false;
 		static bool _NetOpResult = false;
+		static Exception _NetThreadException = null;
 		static string _TheUsername = null;
 		static string _ThePassword = null;
 		static string _RespCode; 
@@ -265,6 +266,7 @@ namespace zendeNex
 			// The flag must be reset before the worker starts, or the wait loop could exit at once
 			// because of the previous run.
 			_NetThreadDone = false;
+			_NetThreadException = null;
 			Thread workerThread = new Thread(new ThreadStart(UploadThreadStart));
 			workerThread.Priority = ThreadPriority.Normal;
 			workerThread.Start();
@@ -274,6 +276,9 @@ namespace zendeNex
 				if (refreshCallback != null) 
 					refreshCallback();
 			}
+			// What failed on the worker is thrown here, to the caller's handlers.
+			if (_NetThreadException != null)
+				throw _NetThreadException;
 			
 			respCode = _RespCode;
 			return _NetOpResult;
@@ -337,8 +342,8 @@ namespace zendeNex
 			AppGlobal.LogDebug("UploadThreadStart()");
 			try
 			{
-				// Same retry rule as sign-up: four attempts, then the SocketException is rethrown
-				// on the worker thread.
+				// Same retry rule as sign-up: four attempts, then the SocketException is handed to
+				// the waiting thread, like any other failure.
 				int retries = 3;
 				bool doRetry = false;
 				do
@@ -358,6 +363,10 @@ namespace zendeNex
 					}
 				}
 				while (doRetry);
+			}
+			catch (Exception ex)
+			{
+				_NetThreadException = ex;
 			}
 			finally
 			{
@@ -952,9 +961,9 @@ namespace zendeNex
 					int bytesRead = 0;
 					byte[] buffer = new byte[1024];
 					// Drains the file part so the stream is read to the end; the data itself is
-					// discarded.
+					// discarded. A connection that ends early ends the drain.
 					for(int totalBytes = 0; totalBytes < responseLength; totalBytes += bytesRead)
-						bytesRead = inStream.Read(buffer, 0, buffer.Length);
+						if((bytesRead = inStream.Read(buffer, 0, buffer.Length)) == 0) break;
 				}
 			}
 			finally

@@ -60,9 +60,9 @@ namespace zendeNex
 		{
 			XmlSerializer serializer;
 
-			// The serializer is built from the object's runtime type. extraTypes is accepted by
-			// these overloads but never passed to the serializer.
-			serializer = new XmlSerializer(obj.GetType());
+			// The serializer is built from the object's runtime type and the extra types that
+			// its members may hold.
+			serializer = new XmlSerializer(obj.GetType(), extraTypes);
 			serializer.Serialize(stream, obj, encoding, writeXmlHeader);
 		}
 
@@ -80,7 +80,7 @@ namespace zendeNex
 		{
 			XmlSerializer serializer;
 
-			serializer = new XmlSerializer(obj.GetType());
+			serializer = new XmlSerializer(obj.GetType(), extraTypes);
 			serializer.Serialize(xmlTextWriter, obj);
 		}
 		

@@ -13,9 +13,16 @@ namespace zendeNex
 	{
 		private System.Xml.Serialization.XmlSerializer _serializer;
 
-		public XmlSerializer(Type type)
+		public XmlSerializer(Type type) : this(type, null)
 		{
-			_serializer = new System.Xml.Serialization.XmlSerializer(type);
+		}
+
+		public XmlSerializer(Type type, Type[] extraTypes)
+		{
+			if (extraTypes == null || extraTypes.Length == 0)
+				_serializer = new System.Xml.Serialization.XmlSerializer(type);
+			else
+				_serializer = new System.Xml.Serialization.XmlSerializer(type, extraTypes);
 		}
 
 		public void Serialize(Stream stream, object o, Encoding encoding, bool writeXmlHeader)

@@ -264,8 +264,8 @@ namespace zendeNex
 
                             AppGlobal.LogDebug("AppLoop(): Send scan");
 
-                            SendScan();
-                            returningFromSend = true;
+                            // A cancelled send keeps the pages for the next pass.
+                            returningFromSend = (SendScan() == DialogResult.OK);
                         }
                         else
                             returningFromSend = false;

@@ -80,8 +80,8 @@ namespace zendeNex.Forms {
 			this.Menu = new zendeNex.Controls.AppMainMenu( MainMenuSuppressTypes.AppSelect | MainMenuSuppressTypes.ExitApp );
 
 			_theLogo = AppGlobal.Logo;
-			// The logo is a shared AppGlobal instance, so adding it here moves it out of any other
-			// form that holds it.
+			// AppGlobal.Logo makes a new PictureBox with its own bitmap on every read, so this
+			// dialog owns it and disposes it with its other controls.
 			this.Controls.Add(_theLogo);
 
 			/*************************************************************

@@ -101,8 +101,8 @@ namespace zendeNex.Forms {
 				_thumbPadNav.Dispose();
 				_thumbPadNav = null;
 			}
-			// The picture box holds a page's thumbnail object, so disposing it here disposes that
-			// page's thumbnail.
+			// The picture box holds the bitmap that ThumbnailImage loaded for it; the page itself
+			// keeps only the thumbnail's path.
 			if (this.pictureBox1.Image!=null) {
 				this.pictureBox1.Image.Dispose();
 				this.pictureBox1.Image = null;
@@ -125,8 +125,8 @@ namespace zendeNex.Forms {
 				this.pictureBox1.Size = AppGlobal.DocSize;
 			}
 
-			// Disposes the thumbnail of the page shown before, which can leave that page with a
-			// disposed image when it is shown again.
+			// Disposes the bitmap of the page shown before; ThumbnailImage loads a new one from
+			// the page's file each time, so that page can be shown again.
 			if (this.pictureBox1.Image!=null) this.pictureBox1.Image.Dispose();
 			this.pictureBox1.Image = sourcePage.ThumbnailImage;
 			UpdateDisplay();

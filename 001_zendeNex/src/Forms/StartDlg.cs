@@ -41,8 +41,8 @@ namespace zendeNex.Forms
             // Must run after InitializeComponent, because it reads panel_LocNext and adds the
             // button to panel_HostButton.
             CustomControlInit();
-            // The logo is a shared instance from AppGlobal, and the layout manager centers it
-            // horizontally below.
+            // AppGlobal.Logo makes a new PictureBox for this dialog, and the layout manager
+            // centers it horizontally below.
             this.theLogo = AppGlobal.Logo;
             this.Controls.Add(this.theLogo);
             this.Menu = new AppMainMenu();

@@ -180,9 +180,18 @@ namespace zendeNex.Forms
 								
 				String errorMessageCode;
 				// On failure the error code is shown, but the list is still rebuilt so that scans
-				// already sent disappear from it.
-				if (!(new SendManager()).UploadScansInThread(out errorMessageCode, new SendManager.RefreshCallback(RefreshWhileSending)))
-					AppGlobal.ShowMessageFromCode(errorMessageCode);
+				// already sent disappear from it. A failure on the worker shows the upload error.
+				try
+				{
+					if (!(new SendManager()).UploadScansInThread(out errorMessageCode, new SendManager.RefreshCallback(RefreshWhileSending)))
+						AppGlobal.ShowMessageFromCode(errorMessageCode);
+				}
+				catch (Exception ex)
+				{
+					MessageBox.Show(UIErrorMessages.UploadGeneral);
+					Win32WindowManager.ActivateMainWindow();
+					AppGlobal.LogException(ex, null, false);
+				}
 
 				// The finally block re-enables the menus and hides the panel even if the send or
 				// the rebuild throws.

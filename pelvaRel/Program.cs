@@ -338,8 +338,8 @@ namespace pelvaRel
         {
             char[] hexit_table = "0123456789abcdef".ToCharArray();
 
-            System.Text.UTF8Encoding encoding = new System.Text.UTF8Encoding();
-            byte[] dstUtf8 = encoding.GetBytes(strSrc);
+            System.Text.UTF8Encoding utf8Encoding = new System.Text.UTF8Encoding();
+            byte[] dstUtf8 = utf8Encoding.GetBytes(strSrc);
             System.IO.MemoryStream m = new System.IO.MemoryStream();
 
             int total_bytes = dstUtf8.Length;
@@ -359,9 +359,9 @@ namespace pelvaRel
                     m.WriteByte((byte)c);
             }
 
-            System.Text.ASCIIEncoding encoding1 = new System.Text.ASCIIEncoding();
+            System.Text.ASCIIEncoding asciiEncoding = new System.Text.ASCIIEncoding();
 
-            return encoding1.GetString(m.ToArray(), 0, m.ToArray().Length);          
+            return asciiEncoding.GetString(m.ToArray(), 0, m.ToArray().Length);          
         }
 
         static void DoStatisticsPing(string urlArgsStr)

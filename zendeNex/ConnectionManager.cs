@@ -43,13 +43,13 @@ namespace zendeNex
 						WebRequest.Create(AppGlobal.ApplicationServerURL); 
 					// GetResponse throws WebException for 4xx and 5xx statuses, so those end in
 					// the catch as NoNetwork, not Unavailable.
-					HttpWebResponse req1 = (HttpWebResponse) req.GetResponse();		
-					if(req1.StatusCode != System.Net.HttpStatusCode.OK) 
+					HttpWebResponse resp = (HttpWebResponse) req.GetResponse();		
+					if(resp.StatusCode != System.Net.HttpStatusCode.OK) 
 					{
-						req1.Close();
+						resp.Close();
 						return ConnectionManager.ServerDisposition.Unavailable; 
 					}
-					req1.Close();
+					resp.Close();
 				}
 				catch(Exception)
 				{

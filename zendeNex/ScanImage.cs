@@ -27,18 +27,18 @@ namespace zendeNex
         }
             
 
-        public ScanImage(string soureImagePath, CaptureTypes scanType)
+        public ScanImage(string sourceImagePath, CaptureTypes scanType)
         {
 
-            AppGlobal.LogDebug(String.Concat("ScanImage(", soureImagePath, ", ", scanType.ToString(), ")"));
+            AppGlobal.LogDebug(String.Concat("ScanImage(", sourceImagePath, ", ", scanType.ToString(), ")"));
 
-            if (!IsFileJPEG(soureImagePath))
+            if (!IsFileJPEG(sourceImagePath))
                 throw new ArgumentException("Only JPEG images are supported");
 
             
             this.ScanType = scanType;
-            this.ImagePath = soureImagePath;
-            this.ThumbPath = Path.ChangeExtension(soureImagePath, null) + "_T.bmp";
+            this.ImagePath = sourceImagePath;
+            this.ThumbPath = Path.ChangeExtension(sourceImagePath, null) + "_T.bmp";
 
             string errMsg = Win32ImageManager.MakeThumbnail(this.ImagePath, this.ThumbPath, out this.ImageWidth, out this.ImageHeight);
 

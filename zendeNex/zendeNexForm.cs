@@ -206,14 +206,14 @@ namespace zendeNex
 
                     if (!AppGlobal.IsNullOrEmpty(takenPhotoPath))
                     {
-                        string imageAnayzeErr = null;
+                        string imageAnalyzeErr = null;
 
                         try
                         {
                             ScanImage newImage = new ScanImage(takenPhotoPath, _currentType);
                             if (newImage.ImageWidth < 1280 || newImage.ImageHeight < 1024)
                             {
-                                imageAnayzeErr = zendeNex.Properties.UIErrorMessages.ImageTooSmall;
+                                imageAnalyzeErr = zendeNex.Properties.UIErrorMessages.ImageTooSmall;
                                 newImage.Dispose();
                             }
                             else
@@ -222,17 +222,17 @@ namespace zendeNex
                         catch (ArgumentException ex)
                         {
                             if (ex.Message == "Only JPEG images are supported")
-                                imageAnayzeErr = zendeNex.Properties.UIErrorMessages.ImageNotAJPEG;
+                                imageAnalyzeErr = zendeNex.Properties.UIErrorMessages.ImageNotAJPEG;
                             else
                                 throw;
                         }//catch
 
-                        if (!AppGlobal.IsNullOrEmpty(imageAnayzeErr))
+                        if (!AppGlobal.IsNullOrEmpty(imageAnalyzeErr))
                         {
-                            MessageBox.Show(imageAnayzeErr);
+                            MessageBox.Show(imageAnalyzeErr);
                             Win32WindowManager.ActivateMainWindow();
 
-                            AppGlobal.LogDebug("AppLoop(): " + imageAnayzeErr);
+                            AppGlobal.LogDebug("AppLoop(): " + imageAnalyzeErr);
                             returningFromSend = false;
                             continue;
                         }//if
@@ -317,9 +317,9 @@ namespace zendeNex
 
                     string[] arrEmailAdd = sendInfoDlg.EmailAddress.Split(AppGlobal.EmailParseTokens);
 
-                    foreach (string emailAdress in arrEmailAdd)
-                        if (!AppGlobal.IsNullOrEmpty(emailAdress.Trim()))
-                            recipients.Add(emailAdress.Trim());
+                    foreach (string emailAddress in arrEmailAdd)
+                        if (!AppGlobal.IsNullOrEmpty(emailAddress.Trim()))
+                            recipients.Add(emailAddress.Trim());
 
                 }
 

@@ -185,10 +185,10 @@ namespace zendeNex.Controls
 			ArrayList newAddresses = new ArrayList();
 			AppGlobal.LogDebug("UpdateHistory(): parsing email addresses [" + srcText + "]");
 			// Adjacent separators produce empty entries, and these are skipped.
-			String[] aa = srcText.Split(AppGlobal.EmailParseTokens);
-			foreach (String tmpA in aa)
+			String[] addresses = srcText.Split(AppGlobal.EmailParseTokens);
+			foreach (String address in addresses)
 			{
-				if (AppGlobal.IsNullOrEmpty(tmpA))
+				if (AppGlobal.IsNullOrEmpty(address))
 					continue;
 				bool bFound = false;
 				foreach (HistoryItem hi in _HistoryPersister.HistoryArray)
@@ -196,7 +196,7 @@ namespace zendeNex.Controls
 
 					// An exact, case-sensitive match only refreshes the time, so a known address
 					// is not added twice.
-					if (hi.Text == tmpA)
+					if (hi.Text == address)
 					{
 						hi.Time = DateTime.Now;
 						bFound = true;
@@ -205,11 +205,11 @@ namespace zendeNex.Controls
 				}
 				// An address named twice in the text is added once.
 				foreach (HistoryItem hi in newAddresses)
-					if (hi.Text == tmpA)
+					if (hi.Text == address)
 						bFound = true;
 				if (bFound == true)
 					continue;
-				newAddresses.Add(new HistoryItem(tmpA));
+				newAddresses.Add(new HistoryItem(address));
 			}
 
 			AppGlobal.LogDebug("UpdateHistory(): updating history list");

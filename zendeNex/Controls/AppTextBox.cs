@@ -33,7 +33,7 @@ namespace zendeNex.Controls
 			// restores it.
 			_cachedForeColor = _textBox.ForeColor;
 			this.Font = new Font("Tahoma", 8, FontStyle.Regular);
-			this.ForeColor = _DisabledGray;
+			this.ForeColor = _DarkBlue;
 			_textBox.LostFocus  += new EventHandler(_textBox_LostFocus);
 			_textBox.KeyDown  += new KeyEventHandler(_textBox_KeyDown);
 			_textBox.KeyUp += new KeyEventHandler(_textBox_KeyUp);
@@ -103,11 +103,11 @@ namespace zendeNex.Controls
 			get
 			{
 				// Returns the border in the parent's coordinates, so Parent must be set.
-				Rectangle theRect = RectangleToScreen(_tectBoxBorderRect);
+				Rectangle theRect = RectangleToScreen(_textBoxBorderRect);
 				return Parent.RectangleToClient(theRect);
 			}
 		}
-		private Rectangle _tectBoxBorderRect
+		private Rectangle _textBoxBorderRect
 		{
 			get
 			{
@@ -153,7 +153,7 @@ namespace zendeNex.Controls
 			else
 			{
 				e.Graphics.FillRectangle(_WhiteBrush, ClientRectangle);
-				e.Graphics.DrawRectangle(_BorderPen, _tectBoxBorderRect);
+				e.Graphics.DrawRectangle(_BorderPen, _textBoxBorderRect);
 			}
 		}
 		protected override void OnGotFocus(EventArgs e)
@@ -242,9 +242,9 @@ namespace zendeNex.Controls
 		private bool _isSelected = false;
 		private string _groupName = null;
 		private static Pen _BorderPen = new Pen(Color.Black);
-		private static Color _DisabledGray = Color.FromArgb(15,81,125);
-		private static Color _LighBlue = Color.FromArgb(90, 141, 192);
-		private static SolidBrush _SelectedBrush = new SolidBrush(_LighBlue);
+		private static Color _DarkBlue = Color.FromArgb(15,81,125);
+		private static Color _LightBlue = Color.FromArgb(90, 141, 192);
+		private static SolidBrush _SelectedBrush = new SolidBrush(_LightBlue);
 		private static SolidBrush _WhiteBrush = new SolidBrush(Color.White);
 		private Color _cachedForeColor;
 

@@ -72,7 +72,7 @@ namespace zendeNex
 
 			// Ceiling rounds up. For example, 10 at 192 DPI (factor 2.0) gives 20, and 7 at 131
 			// DPI (about 1.365) gives 9.56, which becomes 10.
-			float preRound = srcValue * (float)_DPIScaleFactor;
+			float preRound = srcValue * _DPIScaleFactor;
 			return (int)(Math.Ceiling(preRound));
 		}
 		/// <summary>
@@ -87,7 +87,7 @@ namespace zendeNex
 			if(_DPIScaleFactor == 1)
 				return srcValue;
 
-			float preRound = srcValue / (float)_DPIScaleFactor;
+			float preRound = srcValue / _DPIScaleFactor;
 			// This also rounds up, so a round trip can grow by one. For example, 10 at a factor of
 			// 1.365 gives 7.33, which becomes 8.
 			return (int)(Math.Ceiling(preRound));

@@ -7,11 +7,11 @@ namespace zendeNex
 	public class RegistryManager
 	{
 		#region RegistryManager - Win32 Declarations
-		private const uint REG_OPTION_NON_VOLATILE = (uint)0;
-		private const uint REG_OPTION_VOLATILE     = (uint)1;
+		private const uint REG_OPTION_NON_VOLATILE = 0;
+		private const uint REG_OPTION_VOLATILE     = 1;
 
-		private const uint REG_CREATED_NEW_KEY     = (uint)1;
-		private const uint REG_OPENED_EXISTING_KEY = (uint)2;
+		private const uint REG_CREATED_NEW_KEY     = 1;
+		private const uint REG_OPENED_EXISTING_KEY = 2;
 
 		private const int REG_NONE                       = (0);
 		private const int REG_SZ                         = (1);
@@ -120,7 +120,7 @@ namespace zendeNex
 		{
             AppGlobal.LogDebug("CheckForKey()");
 
-			uint temp_hKey = (uint)0;
+			uint temp_hKey = 0;
 
 			try
 			{
@@ -128,7 +128,7 @@ namespace zendeNex
 					(uint)rootKey,
 					keyName,             // subkey name
 					0,                  // reserved
-					(int)0,             // security access mask
+					0,                  // security access mask
 					ref temp_hKey          // handle to open key
 					);
 
@@ -139,7 +139,7 @@ namespace zendeNex
 			}
 			finally
 			{
-				if (temp_hKey != (uint)0)
+				if (temp_hKey != 0)
 					RegCloseKey(temp_hKey);
 			}
 
@@ -157,17 +157,17 @@ namespace zendeNex
 		{
             AppGlobal.LogDebug("CreateKey()");
 
-            uint result = (uint)0;
-            uint disp   = (uint)0;
+            uint result = 0;
+            uint disp   = 0;
 
             int retVal = RegistryManager.RegCreateKeyEx( 
                 (uint)rootKey,      // handle to an open key
                 keyName,             // subkey name
-                (uint)0,            // reserved
+                0,                  // reserved
                 "REG_SZ",            // class string
-                (uint)0,            // special options flag
-                (uint)0,            // desired security access
-                (uint)0,            // key security structure address
+                0,                  // special options flag
+                0,                  // desired security access
+                0,                  // key security structure address
                 out result,         // buffer for opened handle
                 out disp            // disposition value buffer (new or updated)
                 );
@@ -194,7 +194,7 @@ namespace zendeNex
 		{
             AppGlobal.LogDebug("CloseKey()");
 
-			if (hKey != (uint)0)
+			if (hKey != 0)
 				RegCloseKey(hKey);
 		}
 
@@ -325,7 +325,7 @@ namespace zendeNex
             AppGlobal.LogDebug("GetValue()");
 
 			byte[] data = null;
-			uint temp_hKey = (uint)0;
+			uint temp_hKey = 0;
 
 			try
 			{
@@ -333,8 +333,8 @@ namespace zendeNex
 				int retVal = RegistryManager.RegOpenKeyEx(
 					(uint)rootKey,
 					keyName,         // subkey name
-					(int)0,             // reserved
-					(int)0,             // security access mask
+					0,                  // reserved
+					0,                  // security access mask
 					ref temp_hKey          // handle to open key
 					);
 
@@ -371,7 +371,7 @@ namespace zendeNex
 			}
 			finally
 			{
-				if (temp_hKey != (uint)0)
+				if (temp_hKey != 0)
 					RegistryManager.RegCloseKey(temp_hKey);
 			}
 

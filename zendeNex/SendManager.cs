@@ -489,7 +489,7 @@ namespace zendeNex
 				{
 					foreach (AppMessage msg in _uploadQueue.GetMessages())
 					{
-						scan = (Scan)msg.MessageBody;
+						scan = msg.MessageBody;
 
 						username = ConfigManager.GetValue("zendeNexUsername");
 						password = ConfigManager.GetValue("zendeNexPassword");

@@ -158,7 +158,7 @@ namespace zendeNex{
 		public static string GetErrorMessage(int messageId){
 			IntPtr buffer = IntPtr.Zero;
 			
-			uint dwRes = (uint)FormatMessage(
+			uint dwRes = FormatMessage(
 				FORMAT_MESSAGE_ALLOCATE_BUFFER | FORMAT_MESSAGE_FROM_SYSTEM | FORMAT_MESSAGE_IGNORE_INSERTS,
 				IntPtr.Zero,
 				(uint)messageId,

@@ -92,7 +92,7 @@ namespace zendeNex{
 			return;
 		AppWindowHandle winToRemove = null;
 		foreach(AppWindowHandle currWindow in _ChildWindows){
-			if ((IntPtr)currWindow._hWnd == hWnd){
+			if (currWindow._hWnd == hWnd){
 				winToRemove = currWindow;
 				break;
 			}
@@ -145,7 +145,7 @@ namespace zendeNex{
 			AppWindowHandle topWindow = (AppWindowHandle)_ChildWindows[_ChildWindows.Count-1];
 			// Only the top dialog should hold focus, so a window lower in the chain hands it back
 			// to the top one.
-			if ((IntPtr)hWndParam != topWindow._hWnd)
+			if (hWndParam != topWindow._hWnd)
 				Win32WindowManager.ActivateTopWindow();
 		}
 	}

@@ -41,11 +41,11 @@ namespace zendeNex
         #endregion
 
         #region Win32 API
-        private const uint S_OK = (uint)0;
-        private const uint S_FALSE = (uint)1;
-        private const uint E_OUTOFMEMORY = (uint)0x8007000E;
-        private const uint E_INVALIDARG = (uint)0x80070057;
-        private const uint ERROR_INVALID_HANDLE = (uint)6;
+        private const uint S_OK = 0;
+        private const uint S_FALSE = 1;
+        private const uint E_OUTOFMEMORY = 0x8007000E;
+        private const uint E_INVALIDARG = 0x80070057;
+        private const uint ERROR_INVALID_HANDLE = 6;
 
 
         [DllImport("scanRDLL.dll", SetLastError=true)]

@@ -40,7 +40,7 @@ namespace CodeTiming {
 				elapsedTime -= _timerStartCount;
 				// Ticks are divided by the frequency before scaling to avoid overflowing a long;
 				// e.g. 3,000 ticks at 1,000,000 per second gives 3,000 microseconds.
-				return (double) (elapsedTime/(double)_timerFreq * 1000000);
+				return elapsedTime/(double)_timerFreq * 1000000;
 			}
 		}
 

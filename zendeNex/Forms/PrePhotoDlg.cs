@@ -197,7 +197,7 @@ namespace zendeNex.Forms {
 			this.panel_Body.BackColor = System.Drawing.Color.White;
 			this.panel_Body.Location = new System.Drawing.Point(3, 3);
 			this.panel_Body.Size = new System.Drawing.Size(194, 174);
-			this.label_PressAgain.Font = new Font("Tahoma", (float) 9, FontStyle.Bold);
+			this.label_PressAgain.Font = new Font("Tahoma", 9F, FontStyle.Bold);
 			this.label_PressAgain.ForeColor = Color.FromArgb(15,81,125);
 			this.label_PressAgain.Location = new System.Drawing.Point(3, 81);
 			this.label_PressAgain.Size = new System.Drawing.Size(188, 38);

@@ -370,7 +370,7 @@ namespace zendeNex.Forms {
 			this.panel_LocBtnAdd.Location = new System.Drawing.Point(170, 34);
 			this.panel_LocBtnAdd.Size = new System.Drawing.Size(64, 26);
 			this.panel_LocBtnAdd.Visible = false;
-			this.label_Scan.Font = new Font("Tahoma", (float) 9, FontStyle.Bold);
+			this.label_Scan.Font = new Font("Tahoma", 9F, FontStyle.Bold);
 			this.label_Scan.ForeColor = Color.FromArgb(123,190,71);
 			this.label_Scan.Location = new System.Drawing.Point(166, 13);
 			this.label_Scan.Size = new System.Drawing.Size(64, 20);
@@ -378,7 +378,7 @@ namespace zendeNex.Forms {
 			this.pictureBox1.Location = new System.Drawing.Point(10, 42);
 			this.pictureBox1.Size = new System.Drawing.Size(150, 120);
 			this.pictureBox1.SizeMode = System.Windows.Forms.PictureBoxSizeMode.StretchImage;
-			this.label_Pages.Font = new Font("Tahoma", (float) 8, FontStyle.Regular);
+			this.label_Pages.Font = new Font("Tahoma", 8F, FontStyle.Regular);
 			this.label_Pages.ForeColor = Color.FromArgb(19,72,124);
 			this.label_Pages.Location = new System.Drawing.Point(46, 14);
 			this.label_Pages.Size = new System.Drawing.Size(78, 18);

@@ -30,7 +30,7 @@ namespace zendeNex
 			lock(_ControlGroupsLock)
 			{
 				if (!_ControlGroups.ContainsKey(groupName))
-					_ControlGroups[groupName] = new ArrayList(); ;
+					_ControlGroups[groupName] = new ArrayList();
 
 				controls = (ArrayList)_ControlGroups[groupName];
 

@@ -493,7 +493,6 @@ namespace zendeNex
 
 						username = ConfigManager.GetValue("zendeNexUsername");
 						password = ConfigManager.GetValue("zendeNexPassword");
-						authCookies = "";
 						authCookies = SignIn(username, password, _DevicePhoneNumberCommStr, out _RespCode);
 						// Any sign-in code other than 200 stops the loop. The catch below turns
 						// this into a false result, and the rest of the queue is kept.

@@ -71,8 +71,7 @@ namespace zendeNex.Controls
 				if (SelectedIndices.Count < 1)
 					return null;
 				AppListViewItem item = (AppListViewItem)Items[SelectedIndices[0]];
-				String text = item.Tag.ToString();
-				return text;
+				return item.Tag.ToString();
 			}
 		}
 
@@ -297,14 +296,12 @@ namespace zendeNex.Controls
 		/// </summary>
 		public int CompareTo(Object obj)
 		{
-			int val = ((HistoryItem)obj).Time.CompareTo(this.Time);
-			return val;
+			return ((HistoryItem)obj).Time.CompareTo(this.Time);
         }
 
 		public int Compare(Object x, Object y)
 		{
-			int val = ((HistoryItem)x).Time.CompareTo(((HistoryItem)y).Time);
-			return val;
+			return ((HistoryItem)x).Time.CompareTo(((HistoryItem)y).Time);
         }
 
 		public override string ToString()

@@ -77,8 +77,7 @@ namespace zendeNex.Controls
 				if (_listView.SelectedIndices.Count < 1)
 					return null;
 				AppListViewItem ali = (AppListViewItem)_listView.Items[_listView.SelectedIndices[0]];
-				string csSelection = ali.Tag.ToString();
-				return csSelection;
+				return ali.Tag.ToString();
 			}
 		}
 

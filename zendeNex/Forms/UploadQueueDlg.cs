@@ -363,7 +363,7 @@ namespace zendeNex.Forms
 		{
 			// Delete is enabled only while at least one row is selected, matching its disabled
 			// start in CustomControlInit.
-			button_Delete.Enabled = (listView_Uploads.SelectedIndices.Count > 0) ? true : false;
+			button_Delete.Enabled = listView_Uploads.SelectedIndices.Count > 0;
 			button_Delete.Refresh();
 		}
 

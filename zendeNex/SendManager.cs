@@ -750,9 +750,9 @@ namespace zendeNex
 			FileInfo fileInfo = new FileInfo(theFilename);
 			req.fileLength = fileInfo.Length.ToString();
 			// Process type "1" is used for documents and "2" for every other capture type.
-			req.processType = (2).ToString();
+			req.processType = ProcessingType.Whiteboard.ToString("D");
             if (scanType == CaptureTypes.Document)
-                req.processType = (1).ToString();
+                req.processType = ProcessingType.Document.ToString("D");
 			msg.Request = req;
 
 			XmlRequestSender webClient = new XmlRequestSender();

@@ -207,7 +207,7 @@ namespace zendeNex.Controls
 		}
 		#endregion
 
-		#region IAppTabbable Members
+		#region IGroupable Members: tab order
 		public bool TabStop
 		{
 			get

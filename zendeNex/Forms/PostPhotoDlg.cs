@@ -59,11 +59,11 @@ namespace zendeNex.Forms
 
 
 		/// <summary>
-		/// Dispose also clears every group from the file system, not just this dialog's resources.
+		/// Dispose also clears every control group, not just this dialog's.
 		/// </summary>
 		protected override void Dispose(bool disposing)
 		{
-			// Clean-up file system
+			// Clear every control group
 			GroupingManager.ClearAllGroups();
 
 			if(_thumbPadNav != null)
